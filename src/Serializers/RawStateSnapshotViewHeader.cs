@@ -1,0 +1,44 @@
+using System;
+using SydeVia.Wattle3.RawDocuments;
+
+namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers
+{
+    /// <summary>
+    ///     Заголовк «сырых» данных снимка состояния представления.
+    /// </summary>
+    public class RawStateSnapshotViewHeader
+    {
+        /// <summary>
+        ///     Идентификатор схемы «сырых» данных.
+        /// </summary>
+        public readonly Guid SchemaId;
+
+        /// <summary>
+        ///     Версия формата сериализации «сырых» данных.
+        /// </summary>
+        public readonly byte FormatVersion;
+
+        /// <summary>
+        ///     Зарезервировано.
+        /// </summary>
+        public readonly ulong Reserved;
+
+        /// <summary>
+        ///     Конструктор.
+        /// </summary>
+        /// <param name="schemaId">Идентификатор схемы «сырых» данных.</param>
+        /// <param name="formatVersion">Версия формата сериализации «сырых» данных.</param>
+        /// <param name="reserved">Зарезервировано.</param>
+        public RawStateSnapshotViewHeader(
+            Guid schemaId,
+            byte formatVersion,
+            ulong reserved)
+        {
+            // Values are stored as given; the fields are readonly, so a header cannot change after
+            // it has been read.
+            SchemaId = schemaId;
+            Reserved = reserved;
+            FormatVersion = formatVersion;
+        }
+    }
+}
