@@ -38,16 +38,9 @@ namespace SydeVia.Wattle3.StateSnapshots.Example
 
             var snapshot = serializer.Write(events, new StateSnapshotViewHeader(7, 3, created, created.AddHours(1)));
             Console.WriteLine($"snapshot: data {snapshot.Data.Length} bytes, view {snapshot.View.Length} bytes");
-            foreach (var @event in serializer.Read(snapshot.Data.GetLazyBytes()))
-            {
-                Console.WriteLine($"data event: {@event}");
-            }
-
+            Print("data event", serializer.Read(snapshot.Data.GetLazyBytes()));
             serializer.Read(snapshot.View.GetLazyBytes(), out var viewEvents, out var header);
-            foreach (var @event in viewEvents)
-            {
-                Console.WriteLine($"view event: {@event}");
-            }
+            Print("view event", viewEvents);
 
             Console.WriteLine($"view header: id {header.Id}, version {header.Version}, created {header.CreateDate:O}, " +
                 $"modified {header.ModificationDate:O}, count {header.Count}, compressor {(StateSnapshotCompressorType)header.Compressor}");
@@ -82,22 +75,12 @@ namespace SydeVia.Wattle3.StateSnapshots.Example
             Console.WriteLine("== Slim serializer ==");
             var batch = serializer.WriteEvents(events);
             Console.WriteLine($"events batch: {batch.Length} bytes, schema {HeplersStateSnapshotsSerializer.ReadStateSnapshotEventsHeader(batch.GetLazyBytes()).SchemaId}");
-            foreach (var @event in serializer.ReadEvents(batch.GetLazyBytes()))
-            {
-                Console.WriteLine($"batch event: {@event}");
-            }
+            Print("batch event", serializer.ReadEvents(batch.GetLazyBytes()));
 
             var snapshot = serializer.Write(events, new SlimStateSnapshotViewHeader<long, long>(8, 4, expires, expires.AddDays(1)));
-            foreach (var @event in serializer.Read(snapshot.Data.GetLazyBytes()))
-            {
-                Console.WriteLine($"data event: {@event}");
-            }
-
+            Print("data event", serializer.Read(snapshot.Data.GetLazyBytes()));
             serializer.Read(snapshot.View.GetLazyBytes(), out var viewEvents, out var header);
-            foreach (var @event in viewEvents)
-            {
-                Console.WriteLine($"view event: {@event}");
-            }
+            Print("view event", viewEvents);
 
             Console.WriteLine($"view header: id {header.Id}, version {header.Version}, created {header.CreateDate:O}, " +
                 $"modified {header.ModificationDate:O}, compressor {(StateSnapshotCompressorType)header.Compressor}");
@@ -110,6 +93,14 @@ namespace SydeVia.Wattle3.StateSnapshots.Example
             Console.WriteLine($"after newer state: {older.State} , cut-off {older.CutoffRevision}");
             older.Collect(new SlimStateSnapshotEventAsDelete<Guid, long, ulong>(4, 200, parcelId, expires));
             Console.WriteLine($"after newer delete: {older.State} , cut-off {older.CutoffRevision}");
+        }
+
+        private static void Print(string label, IEnumerable<object> events)
+        {
+            foreach (var @event in events)
+            {
+                Console.WriteLine($"{label}: {@event}");
+            }
         }
     }
 }

@@ -65,12 +65,12 @@ namespace SydeVia.Wattle3.Json.Extensions
         }
 
         /// <summary>
-        /// The same settings less this converter, so that the object's own members are written and
-        /// read without coming back here.
+        /// The caller's other converters less this one, so that the object's own members are
+        /// written and read without coming back here.
         /// </summary>
         private JsonSerializer WithoutThis(JsonSerializer serializer)
         {
-            var result = new JsonSerializer { Culture = serializer.Culture, DateParseHandling = serializer.DateParseHandling };
+            var result = new JsonSerializer();
             foreach (var converter in serializer.Converters)
             {
                 if (converter != this)
