@@ -38,7 +38,7 @@ public static class DateTimeLessPrecisionHelpers
 		}
 		// Truncates rather than rounds: 123 ms becomes 120 ms, 129 ms also becomes 120 ms. Ticks
 		// below a millisecond are dropped too.
-		return new DateTime(value.Year, value.Month, value.Day, value.Hour, value.Minute, value.Second, 10 * (value.Millisecond / 10));
+		return new DateTime(value.Year, value.Month, value.Day, value.Hour, value.Minute, value.Second, 10 * (value.Millisecond / 10), value.Kind);
 	}
 	
 	/// <summary>
