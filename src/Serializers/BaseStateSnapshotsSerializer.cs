@@ -41,13 +41,13 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers
         public static readonly byte EventAsState = 2;
 
         /// <summary>
-        /// Two writers per event type. UseStateFunc writes the full record, including the Int64
-        /// Identity, and is used for single events and the main batch stream. NoUseStateFunc leaves
-        /// that Identity out and is used for the lighter view stream. The field order in each
+        /// Two writers per event type. EventWriter writes the full record, including the Int64
+        /// Identity, and is used for single events and the main batch stream. ViewStateEventWriter
+        /// leaves that Identity out and is used for the lighter view stream. The field order in each
         /// writer must match the reader under the same code in Readers.
         /// </summary>
-        private static readonly IDictionary<Type, (Action<BaseStateSnapshotsSerializer<TIdentity, TState>, IRawWriter, IRawWriter, IStateSnapshotEvent> UseStateFunc, Action<BaseStateSnapshotsSerializer<TIdentity, TState>, IRawWriter, IRawWriter, IStateSnapshotEvent> NoUseStateFunc)> Writers =
-            new Dictionary<Type, (Action<BaseStateSnapshotsSerializer<TIdentity, TState>, IRawWriter, IRawWriter, IStateSnapshotEvent> UseStateFunc, Action<BaseStateSnapshotsSerializer<TIdentity, TState>, IRawWriter, IRawWriter, IStateSnapshotEvent> NoUseStateFunc)>
+        private static readonly IDictionary<Type, (Action<BaseStateSnapshotsSerializer<TIdentity, TState>, IRawWriter, IRawWriter, IStateSnapshotEvent> EventWriter, Action<BaseStateSnapshotsSerializer<TIdentity, TState>, IRawWriter, IRawWriter, IStateSnapshotEvent> ViewStateEventWriter)> Writers =
+            new Dictionary<Type, (Action<BaseStateSnapshotsSerializer<TIdentity, TState>, IRawWriter, IRawWriter, IStateSnapshotEvent> EventWriter, Action<BaseStateSnapshotsSerializer<TIdentity, TState>, IRawWriter, IRawWriter, IStateSnapshotEvent> ViewStateEventWriter)>
             {
                 {
                     typeof(StateSnapshotEventAsDelete<TIdentity>),
@@ -114,8 +114,8 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers
 
         /// <summary>
         /// Keyed by the type code byte written first in each record. EventReader decodes the full
-        /// layout from UseStateFunc. ViewStateEventReader decodes the shorter layout from
-        /// NoUseStateFunc. Pairing a reader with the wrong layout shifts every field after
+        /// layout from EventWriter. ViewStateEventReader decodes the shorter layout from
+        /// ViewStateEventWriter. Pairing a reader with the wrong layout shifts every field after
         /// Revision.
         /// </summary>
         private static readonly IDictionary<byte, (Func<BaseStateSnapshotsSerializer<TIdentity, TState>, IFastRawReader, IStateSnapshotEvent> EventReader, Func<BaseStateSnapshotsSerializer<TIdentity, TState>, IFastRawReader, BaseViewStateSnapshotEvent<TIdentity>> ViewStateEventReader)> Readers =
@@ -194,26 +194,26 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers
         /// Backing field for SchemaId. Every record starts with this Guid, and every read rejects
         /// data whose Guid differs.
         /// </summary>
-        private readonly Guid m;
+        private readonly Guid m_schemaId;
 
         /// <inheritdoc />
         public Guid SchemaId
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get => m;
+            get => m_schemaId;
         }
 
         /// <summary>
         /// Backing field for FormatVersion. The reader requires an exact match. There is no range
         /// of accepted versions.
         /// </summary>
-        private readonly byte n;
+        private readonly byte m_formatVersion;
 
         /// <inheritdoc />
         public byte FormatVersion
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get => n;
+            get => m_formatVersion;
         }
 
         /// <summary>
@@ -228,8 +228,8 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers
             m_compressorType = compressorType;
             m_compressorLevel = compressorLevel;
 
-            m = schemaId;
-            n = formatVersion;
+            m_schemaId = schemaId;
+            m_formatVersion = formatVersion;
         }
 
         /// <summary>
@@ -303,7 +303,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers
                 {
                     // fieldWriter is handed to DoWriteState, but only writer is hashed and
                     // returned.
-                    writeFunc.UseStateFunc(this, writer, fieldWriter, @event);
+                    writeFunc.EventWriter(this, writer, fieldWriter, @event);
 
                     using (var sha256 = SHA256.Create())
                     {
@@ -393,7 +393,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers
         /// length prefix. ReadCompressedBytes reads the same layout and uses that byte to choose
         /// the decompressor, not the instance setting.
         /// </summary>
-        private void WriteCompresedBytes(RawWriter writer, FastBytes bytes)
+        private void WriteCompressedBytes(RawWriter writer, FastBytes bytes)
         {
             byte[] data;
 
@@ -490,13 +490,13 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers
 
                             // Events are written in enumeration order, and readers return them in
                             // that same order.
-                            writeFunc.UseStateFunc(this, binaryEventWriter, binaryFieldWriter, @event);
+                            writeFunc.EventWriter(this, binaryEventWriter, binaryFieldWriter, @event);
                         }
 
                         var binaryData = binaryEventWriter.ToBytes();
                         // The compressed Data stream is written into writer after the header and
                         // before its hash.
-                        WriteCompresedBytes(writer, binaryData);
+                        WriteCompressedBytes(writer, binaryData);
 
                         foreach (var @event in events)
                         {
@@ -505,11 +505,11 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers
                                 ThrowsHelper.ThrowInvalidOperationException($"Неизвестный тип события '{@event.GetType().AssemblyQualifiedName}'.");
                             }
 
-                            writeFunc.NoUseStateFunc(this, binaryEventWriter, binaryFieldWriter, @event);
+                            writeFunc.ViewStateEventWriter(this, binaryEventWriter, binaryFieldWriter, @event);
                         }
 
                         binaryData = binaryEventWriter.ToBytes();
-                        WriteCompresedBytes(fieldWriter, binaryData);
+                        WriteCompressedBytes(fieldWriter, binaryData);
                     }
 
                     // Each output gets its own digest over its own block. Data and View can be
@@ -641,11 +641,9 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers
                         ThrowsHelper.ThrowInvalidOperationException($"Неизвестный код '{eventType}' типа события.");
                     }
 
-                    var evt = readers.EventReader(this, reader);
-
                     // Events are yielded one by one. If the stream fails partway, the caller has
                     // already received the events before the failure.
-                    yield return evt;
+                    yield return readers.EventReader(this, reader);
                 }
             }
         }
@@ -744,8 +742,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers
 
                     // Uses the short view reader. Feeding full Data records here would misread
                     // each Identity as the start of the view identity.
-                    var evt = readers.ViewStateEventReader(this, reader);
-                    events.Add(evt);
+                    events.Add(readers.ViewStateEventReader(this, reader));
                 }
             }
         }
