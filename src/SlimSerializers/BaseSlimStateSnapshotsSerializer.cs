@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 
+using SydeVia.Wattle3.Common.Exceptions;
 using SydeVia.Wattle3.Containers;
 using SydeVia.Wattle3.ObjectsChains.Slim;
 using SydeVia.Wattle3.Primitives;
@@ -451,7 +452,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers
                         }
 
                         FastBytes bytes = rawEvents.ToBytes();
-                        WriteCompresedBytes(m_compressorData, resultWriter, bytes);
+                        WriteCompressedBytes(m_compressorData, resultWriter, bytes);
 
                         using SHA256 sha = SHA256.Create();
                         // The hash covers every byte written to resultWriter since the data block
@@ -460,10 +461,10 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers
                         // result. The readers rely on this layout: they take the final
                         // HashCodeSha256.Size bytes as the stored hash and recompute it over
                         // everything before them.
-                        FastBytes rawGuid = resultWriterDataBlock.ToBytes();
-                        byte[] hashCodeSs256 =
-                            sha.ComputeHash(rawGuid.Buffer, rawGuid.Index, rawGuid.Length);
-                        resultWriter.WriteBytes(hashCodeSs256, 0, hashCodeSs256.Length);
+                        FastBytes blockBytes = resultWriterDataBlock.ToBytes();
+                        byte[] hash =
+                            sha.ComputeHash(blockBytes.Buffer, blockBytes.Index, blockBytes.Length);
+                        resultWriter.WriteBytes(hash, 0, hash.Length);
                         return resultWriter.ToBytes();
                     }
                 }
@@ -542,21 +543,19 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers
                     int length = checked((int)eventsReader.ReadLeb128UInt32());
                     for (var j = 0; j < length; j++)
                     {
-                        ISlimStateSnapshotEvent<TViewIdentity, TIdentity, TRevision> @event =
-                            readers.Item1(this, eventsReader);
-                        yield return @event;
+                        yield return readers.Item1(this, eventsReader);
                     }
                 }
             }
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void WriteCompresedBytes(CompressorSettings settings, IRawWriter writer, FastBytes bytes)
+        private void WriteCompressedBytes(CompressorSettings settings, IRawWriter writer, FastBytes bytes)
         {
             // StateSnapshotCompressorType values are written to the stream as a single byte, so
             // they must fit in a byte and must keep their numbers for existing data to stay
             // readable.
-            FastBytes compresedBytes = settings.CompressorType switch
+            FastBytes compressedBytes = settings.CompressorType switch
             {
                 StateSnapshotCompressorType.BZip2 => new
                     FastBytes(CompressorBZip2.Compress(bytes, settings.CompressorLevel)),
@@ -568,7 +567,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers
 
             // The switch arm for an unrecognised compressor type yields default, which is null
             // here. That null is the signal to reject the settings.
-            if (compresedBytes is null)
+            if (compressedBytes is null)
             {
                 ThrowsHelper.ThrowInvalidOperationException(
                     $"Неизвестный тип компрессора '{settings.CompressorType}' данных.");
@@ -580,10 +579,10 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers
             // or more are written as the original 100 bytes. The marker byte, not the serializer
             // settings, tells the reader how to decode, so data stays readable even if the
             // settings change.
-            if (compresedBytes.Length < bytes.Length)
+            if (compressedBytes.Length < bytes.Length)
             {
                 writer.WriteByte((byte)settings.CompressorType);
-                writer.WriteLeb128Array(compresedBytes);
+                writer.WriteLeb128Array(compressedBytes);
             }
             else
             {
@@ -685,7 +684,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers
                         }
 
                         FastBytes bytes = rawEvents.ToBytes();
-                        WriteCompresedBytes(m_compressorData, dataWriter, bytes);
+                        WriteCompressedBytes(m_compressorData, dataWriter, bytes);
 
                         // The second pass repeats the grouping with the Item2 writers to build the
                         // view payload. The groups come out in the same order because the
@@ -703,7 +702,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers
                         }
 
                         bytes = rawEvents.ToBytes();
-                        WriteCompresedBytes(m_compressorView, viewWriter, bytes);
+                        WriteCompressedBytes(m_compressorView, viewWriter, bytes);
                     }
                 }
             }
@@ -712,18 +711,18 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers
             // other.
             using (SHA256 sha = SHA256.Create())
             {
-                FastBytes rawGuid = dataWriterDataBlock.ToBytes();
-                byte[] hashCodeSs256 =
-                    sha.ComputeHash(rawGuid.Buffer, rawGuid.Index, rawGuid.Length);
-                dataWriter.WriteBytes(hashCodeSs256, 0, hashCodeSs256.Length);
+                FastBytes blockBytes = dataWriterDataBlock.ToBytes();
+                byte[] hash =
+                    sha.ComputeHash(blockBytes.Buffer, blockBytes.Index, blockBytes.Length);
+                dataWriter.WriteBytes(hash, 0, hash.Length);
             }
 
             using (SHA256 sha = SHA256.Create())
             {
-                FastBytes rawGuid = viewWriterDataBlock.ToBytes();
-                byte[] hashCodeSs256 =
-                    sha.ComputeHash(rawGuid.Buffer, rawGuid.Index, rawGuid.Length);
-                viewWriter.WriteBytes(hashCodeSs256, 0, hashCodeSs256.Length);
+                FastBytes blockBytes = viewWriterDataBlock.ToBytes();
+                byte[] hash =
+                    sha.ComputeHash(blockBytes.Buffer, blockBytes.Index, blockBytes.Length);
+                viewWriter.WriteBytes(hash, 0, hash.Length);
             }
 
             result.Data = dataWriter.ToBytes();
@@ -753,7 +752,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers
                 default:
                     // An unrecognised compressor byte raises an internal exception, unlike the
                     // invalid-operation errors used for the header checks.
-                    Wattle3.Common.Exceptions.WattleThrowsHelper.ThrowInternalException(
+                    WattleThrowsHelper.ThrowInternalException(
                         $"Неизвестный тип компрессора '{compressor}' данных.");
                     return default;
             }
@@ -822,9 +821,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers
                     int length = checked((int)eventsReader.ReadLeb128UInt32());
                     for (var j = 0; j < length; j++)
                     {
-                        ISlimStateSnapshotEvent<TViewIdentity, TIdentity, TRevision> @event =
-                            readers.Item1(this, eventsReader);
-                        yield return @event;
+                        yield return readers.Item1(this, eventsReader);
                     }
                 }
             }
@@ -912,9 +909,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers
                         int length = checked((int)eventsReader.ReadLeb128UInt32());
                         for (var j = 0; j < length; j++)
                         {
-                            BaseSlimViewStateSnapshotEvent<TViewIdentity, TRevision> @event =
-                                readers.Item2(this, eventsReader);
-                            events.Add(@event);
+                            events.Add(readers.Item2(this, eventsReader));
                         }
                     }
                 }
