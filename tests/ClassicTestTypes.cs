@@ -121,10 +121,10 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Tests
         public bool CanWriter(AllTypesState state) => state.Note != null;
 
         public void Write(IRawWriter writer, AllTypesState state) =>
-            writer.WriteLeb12String(state.Note, System.Text.Encoding.UTF8);
+            writer.WriteLeb128String(state.Note, System.Text.Encoding.UTF8);
 
         public void Read(IFastRawReader reader, AllTypesState state) =>
-            state.Note = reader.ReadLeb12String(System.Text.Encoding.UTF8);
+            state.Note = reader.ReadLeb128String(System.Text.Encoding.UTF8);
     }
 
     internal class LebOnlyState

@@ -26,7 +26,7 @@ namespace SydeVia.Wattle3.RawDocuments
         uint ReadLeb128UInt32();
         ulong ReadLeb128UInt64();
         FastBytes ReadLeb128Array();
-        string ReadLeb12String(Encoding encoding);
+        string ReadLeb128String(Encoding encoding);
         FastBytes ReadArray(SizeCapacity sizeCapacity);
     }
 
@@ -105,7 +105,7 @@ namespace SydeVia.Wattle3.RawDocuments
 
         public FastBytes ReadLeb128Array() => Segment(checked((int)ReadLeb128UInt32()));
 
-        public string ReadLeb12String(Encoding encoding)
+        public string ReadLeb128String(Encoding encoding)
         {
             var length = ReadLeb128UInt32();
             if (length == 0)

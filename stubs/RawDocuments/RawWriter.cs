@@ -32,7 +32,7 @@ namespace SydeVia.Wattle3.RawDocuments
         void WriteLeb128UInt64(ulong value);
         void WriteLeb128Array(FastBytes value);
         void WriteLeb128Array(byte[] buffer, int index, int length);
-        void WriteLeb12String(string value, Encoding encoding);
+        void WriteLeb128String(string value, Encoding encoding);
         void WriteArray(FastBytes value, SizeCapacity sizeCapacity);
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace SydeVia.Wattle3.RawDocuments
         /// <summary>
         /// LEB128 of the byte count plus one, then the encoded bytes; zero stands for a null string.
         /// </summary>
-        public void WriteLeb12String(string value, Encoding encoding)
+        public void WriteLeb128String(string value, Encoding encoding)
         {
             if (value == null)
             {

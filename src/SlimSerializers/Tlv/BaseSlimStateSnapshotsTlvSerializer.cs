@@ -915,22 +915,22 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers.Tlv
             var typeFieldSerializers = GetTypeFieldSerializers(state.GetType());
 
             // Теперь обработаем все поля, которые не были прочитаны.
-            foreach (var fieldBytes in fields)
+            foreach (var field in fields)
             {
                 // Если поле не прочитано, выполняем чтение.
-                if (!readedTypeIds.Contains(fieldBytes.TypeId))
+                if (!readedTypeIds.Contains(field.TypeId))
                 {
                     // Получаем сериализатор чтения и записи для поля.
                     if (!typeFieldSerializers.TryGetValue(
-                            fieldBytes.TypeId,
+                            field.TypeId,
                             out var fieldTlvSerializer))
                     {
                         // Сериализатора для указанного поля нет, поэтому
                         // вызываем обработчик неизвестных полей объекта.
                         DoReadUnknownField(
                             state,
-                            fieldBytes.TypeId,
-                            fieldBytes.FieldBytes);
+                            field.TypeId,
+                            field.FieldBytes);
                         // An unknown id is handed to DoReadUnknownField and is never marked as
                         // read. The default handler ignores it, so snapshots carrying extra fields
                         // still load.
@@ -938,7 +938,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers.Tlv
                     }
 
                     // Инициализируем объект для чтения из потока.
-                    using var fieldReader = new FastRawReader(fieldBytes.FieldBytes);
+                    using var fieldReader = new FastRawReader(field.FieldBytes);
 
                     // Читаем поле, с конвертированием.
                     fieldTlvSerializer.Read(
@@ -946,7 +946,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers.Tlv
                         state);
 
                     // Регистрируем поле как прочитанное, если прочитали успешно.
-                    readedTypeIds.Add(fieldBytes.TypeId);
+                    readedTypeIds.Add(field.TypeId);
                 }
             }
 
@@ -1618,26 +1618,26 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers.Tlv
                 if (reader.ReadBoolean())
                 {
                     var deletedExpiration = reader.ReadUtcDateTime();
-                    var value2 =
+                    var value =
                         SlimChainObjectFieldWithRevision<TContentRevision, TContentData>
                             .NewDeleted(
                                 revision,
                                 deletedExpiration);
                     // A deleted field is rebuilt through NewDeleted with the stored revision.
-                    m_set(state, value2);
+                    m_set(state, value);
                     return;
                 }
 
                 {
                     var data = m_dataSerializer.Read(reader);
-                    var value2 =
+                    var value =
                         SlimChainObjectFieldWithRevision<TContentRevision, TContentData>
                             .NewValue(
                                 revision,
                                 data);
                     // The field is replaced as a whole; any previous value on the state is
                     // discarded.
-                    m_set(state, value2);
+                    m_set(state, value);
                 }
             }
 
@@ -3156,13 +3156,13 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers.Tlv
                 var value = m_get(state);
                 // Strings are encoded as UTF-16, so each character takes at least two bytes.
                 // Reader and writer must use the same encoding.
-                writer.WriteLeb12String(value, Encoding.Unicode);
+                writer.WriteLeb128String(value, Encoding.Unicode);
             }
 
             /// <inheritdoc />
             public override void Read(IFastRawReader reader, TBaseState state)
             {
-                var value = reader.ReadLeb12String(Encoding.Unicode);
+                var value = reader.ReadLeb128String(Encoding.Unicode);
                 m_set(state, value);
             }
         }
@@ -3177,13 +3177,13 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers.Tlv
             {
                 // This is the same encoding as the field serializer, so a string inside a
                 // revisioned field reads back identically.
-                writer.WriteLeb12String(instance, Encoding.Unicode);
+                writer.WriteLeb128String(instance, Encoding.Unicode);
             }
 
             /// <inheritdoc />
             public string Read(IFastRawReader reader)
             {
-                return reader.ReadLeb12String(Encoding.Unicode);
+                return reader.ReadLeb128String(Encoding.Unicode);
             }
         }
 
