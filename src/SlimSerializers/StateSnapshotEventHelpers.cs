@@ -60,14 +60,14 @@ public static class StateSnapshotEventHelpers
 
             // Computed before CollectFields so the decision below compares the cut-offs as they
             // were before the merge.
-            RevisionCompareCodes approximationReslt2 =
+            RevisionCompareCodes cutoffComparison =
                 SlimObjectsChain.RevisionCompareTo(target.CutoffRevision, asState.CutoffRevision);
 
             if (target.State.CollectFields(target.Revision, asState.Revision, asState.State))
             {
                 // The target's cut-off is newer, so it is kept. Fields brought in by the merge
                 // that fall at or before it are trimmed again.
-                if (approximationReslt2 == RevisionCompareCodes.SecondOlder)
+                if (cutoffComparison == RevisionCompareCodes.SecondOlder)
                 {
                     target.State.DeleteFields(target.CutoffRevision);
                     return true;
@@ -75,7 +75,7 @@ public static class StateSnapshotEventHelpers
 
                 // The source's cut-off is newer. The target adopts it and trims: target cut-off 2
                 // with source cut-off 6 leaves fields newer than 6.
-                if (approximationReslt2 == RevisionCompareCodes.FirstOlder)
+                if (cutoffComparison == RevisionCompareCodes.FirstOlder)
                 {
                     target.CutoffRevision = asState.CutoffRevision;
                     target.State.DeleteFields(target.CutoffRevision);
@@ -85,7 +85,7 @@ public static class StateSnapshotEventHelpers
                 
             // Even with no fields merged, a newer source cut-off must still be taken over and
             // applied.
-            if (approximationReslt2 == RevisionCompareCodes.FirstOlder)
+            if (cutoffComparison == RevisionCompareCodes.FirstOlder)
             {
                 target.CutoffRevision = asState.CutoffRevision;
                 target.State.DeleteFields(target.CutoffRevision);

@@ -774,7 +774,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers.Tlv
                     if (!EnumFieldSerializers.TryGetValue(
                         property.PropertyType.GetEnumUnderlyingType(),
                         out (Func<Type, PropertyInfo, Type, bool, Object> propertySerializerFactory,
-                            Func<Type, FieldInfo, Type, bool, Object> fieldSerializerFactory) propertySerializer))
+                            Func<Type, FieldInfo, Type, bool, Object> fieldSerializerFactory) serializerFactories))
                     {
                         ThrowsHelper.ThrowInvalidOperationException(
                             $"Для типа '{type.AssemblyQualifiedName}' для свойства '{property.Name}' для типа '{property.PropertyType.AssemblyQualifiedName}' не найден сериализатор.");
@@ -783,7 +783,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers.Tlv
                     // The flag for LEB128 is passed to every factory, but only the unsigned 32 and
                     // 64 bit kinds forward it to their serializer.
                     IFieldTlvSerializer<TState> fieldSerializer =
-                        (IFieldTlvSerializer<TState>)propertySerializer.propertySerializerFactory.Invoke(type, property, typeof(TState),
+                        (IFieldTlvSerializer<TState>)serializerFactories.propertySerializerFactory.Invoke(type, property, typeof(TState),
                             fieldTlv.UseLeb128);
                     fieldSerializers.Add(fieldTlv.TypeId, fieldSerializer);
                 }
@@ -794,14 +794,14 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers.Tlv
                     if (!TypeFieldSerializers.TryGetValue(
                             property.PropertyType,
                             out (Func<Type, PropertyInfo, Type, bool, Object> propertySerializerFactory,
-                                Func<Type, FieldInfo, Type, bool, Object> fieldSerializerFactory) propertySerializer))
+                                Func<Type, FieldInfo, Type, bool, Object> fieldSerializerFactory) serializerFactories))
                     {
                         ThrowsHelper.ThrowInvalidOperationException(
                             $"Для типа '{type.AssemblyQualifiedName}' для свойства '{property.Name}' для типа '{property.PropertyType.AssemblyQualifiedName}' не найден сериализатор.");
                     }
 
                     IFieldTlvSerializer<TState> fieldSerializer  =
-                        (IFieldTlvSerializer<TState>)propertySerializer.propertySerializerFactory.Invoke(type, property, typeof(TState),
+                        (IFieldTlvSerializer<TState>)serializerFactories.propertySerializerFactory.Invoke(type, property, typeof(TState),
                             fieldTlv.UseLeb128);
                     fieldSerializers.Add(fieldTlv.TypeId, fieldSerializer);
                 }
@@ -840,7 +840,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers.Tlv
                     if (!EnumFieldSerializers.TryGetValue(
                             field.FieldType.GetEnumUnderlyingType(),
                             out (Func<Type, PropertyInfo, Type, bool, Object> propertySerializerFactory,
-                                Func<Type, FieldInfo, Type, bool, Object> fieldSerializerFactory) fieldSerializer))
+                                Func<Type, FieldInfo, Type, bool, Object> fieldSerializerFactory) serializerFactories))
                     {
                         ThrowsHelper.ThrowInvalidOperationException(
                             $"Для типа '{type.AssemblyQualifiedName}' для поля '{field.Name}' для типа '{field.FieldType.AssemblyQualifiedName}' не найден сериализатор."
@@ -848,7 +848,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers.Tlv
                     }
                     
                     IFieldTlvSerializer<TState> fieldTlvSerializer =
-                        (IFieldTlvSerializer<TState>)fieldSerializer.fieldSerializerFactory.Invoke(type, field, typeof(TState),
+                        (IFieldTlvSerializer<TState>)serializerFactories.fieldSerializerFactory.Invoke(type, field, typeof(TState),
                             fieldTlv.UseLeb128);
                     fieldSerializers.Add(fieldTlv.TypeId, fieldTlvSerializer);
                 }
@@ -859,7 +859,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers.Tlv
                     if (!TypeFieldSerializers.TryGetValue(
                             field.FieldType,
                             out (Func<Type, PropertyInfo, Type, bool, Object> propertySerializerFactory,
-                                Func<Type, FieldInfo, Type, bool, Object> fieldSerializerFactory) fieldSerializer))
+                                Func<Type, FieldInfo, Type, bool, Object> fieldSerializerFactory) serializerFactories))
                     {
                         ThrowsHelper.ThrowInvalidOperationException(
                             $"Для типа '{type.AssemblyQualifiedName}' для поля '{field.Name}' для типа '{field.FieldType.AssemblyQualifiedName}' не найден сериализатор."
@@ -867,7 +867,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers.Tlv
                     }
                     
                     IFieldTlvSerializer<TState> fieldTlvSerializer =
-                        (IFieldTlvSerializer<TState>)fieldSerializer.fieldSerializerFactory.Invoke(type, field, typeof(TState),
+                        (IFieldTlvSerializer<TState>)serializerFactories.fieldSerializerFactory.Invoke(type, field, typeof(TState),
                             fieldTlv.UseLeb128);
                     fieldSerializers.Add(fieldTlv.TypeId, fieldTlvSerializer);
                 }
