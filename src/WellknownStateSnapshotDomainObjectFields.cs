@@ -60,7 +60,7 @@ public static class WellknownStateSnapshotDomainObjectFields
 	/// <summary>
 	///     Cобытие с состоянием объекта
 	/// </summary>
-	[Guid("D40230FB-A53E-4FE1-B26C-2EBB8AE6AFD9")]
+	[Guid(WellknownStateSnapshotDomainObjects.Text.StateSnapshotEvent)]
 	[Description("Cобытие с состоянием объекта")]
 	[SchemaMapper(IsOverrideTableName = true,
 		DeleteMode = SchemaMapperDeleteMode.Transfer, DbTableName = "StateSnapshotEvents_#StateServiceName#")]
@@ -91,7 +91,7 @@ public static class WellknownStateSnapshotDomainObjectFields
     /// <summary>
     ///     Снимок состояний объектов
     /// </summary>
-    [Guid("17DF9978-5ED4-4912-8D03-DBE2975024C0")]
+    [Guid(WellknownStateSnapshotDomainObjects.Text.StateSnapshot)]
     [Description("Снимок состояний объектов")]
     [SchemaMapper(IsOverrideTableName = true,
         DeleteMode = SchemaMapperDeleteMode.Transfer, DbTableName = "StateSnapshots_#StateServiceName#")]
@@ -163,7 +163,7 @@ public static class WellknownStateSnapshotDomainObjectFields
     /// delete.
     /// </summary>
     [Description("Служебный объект для полного сжатия снимков")]
-    [Guid("890A1EB6-79D3-4694-A986-110111944BB8")]
+    [Guid(WellknownStateSnapshotDomainObjects.Text.StateSnapshotsSlimCompressing)]
     [SchemaMapper(IsOverrideTableName = true,
 	    DeleteMode = SchemaMapperDeleteMode.None, DbTableName = "StateSnapshotsSlimCompressing_#StateServiceName#")]
     public static class StateSnapshotsSlimCompressing

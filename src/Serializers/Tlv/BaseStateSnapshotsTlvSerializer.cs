@@ -490,7 +490,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.Serializers.Tlv
             StateSnapshotCompressorType compressorType,
             Int32 compressorLevel,
             IList<Type> stateTypes = default)
-            :base(schemaId, 1, compressorType, compressorLevel)
+            :base(schemaId, WellknownFormatVersions.Tlv, compressorType, compressorLevel)
         {
             // The serialized shape is fixed per type here, at construction, so reflection runs
             // once and not on every read or write.

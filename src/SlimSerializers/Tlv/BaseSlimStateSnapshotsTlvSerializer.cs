@@ -10,6 +10,7 @@ using SydeVia.Wattle3.RawDocuments;
 using SydeVia.Wattle3.Primitives;
 using SydeVia.Wattle3.CodeGeneration.Common;
 using SydeVia.Wattle3.ObjectsChains.Slim;
+using SydeVia.Wattle3.StateSnapshots.Common.Serializers;
 
 namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers.Tlv
 {
@@ -683,7 +684,7 @@ namespace SydeVia.Wattle3.StateSnapshots.Common.SlimSerializers.Tlv
             CompressorSettings? compressorView = null)
             : base(
                 schemaId,
-                2,
+                WellknownFormatVersions.Tlv2,
                 compressorData ?? CompressorSettings.Default,
                 compressorView ?? CompressorSettings.Default)
         {
